@@ -43,11 +43,11 @@ public static class InterceptionCourse {
             float tMax = Mathf.Max(t1, t2);
             // We want the smallest t that's > 0. If the smallest is <0, then take the larger one.
             t = tMin > 0.0f ? tMin : tMax;
+        }
 
-            if (t < 0)
-            { //  this means that the intercept point is in the past
-                return null;
-            }
+        if (t < 0)
+        { //  this means that the intercept point is in the past
+            return null;
         }
         
         return new Vector2(targetPosition.x + t * targetVelocity.x, targetPosition.y + t * targetVelocity.y);

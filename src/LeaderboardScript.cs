@@ -52,9 +52,9 @@ public class LeaderboardScript : MonoBehaviour {
 
         if(deletedPlayerData != null)
         {
-            // Removing a player does not redraw the board. The texts change on the next
-            // RefreshScoreList.
+            // Removing a player redraws the board, so that the player's text goes with them.
             playerData.Remove(deletedPlayerData);
+            RefreshScoreList();
         }
     }
 
