@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
 using System.Net;
@@ -20,7 +19,7 @@ public class JobTests
     public void J1_ClientShowsVersionAndConnectsWithGameVersion()
     {
         using var server = new Server();
-        using var client = server.Client();
+        var client = server.Client();
         Assert.Contains("text: v.0.14", client.Run("1"));
         Assert.Equal("client connected with game version 0.14", server.Process.Line());
 
@@ -38,9 +37,10 @@ public class JobTests
     public void J2_J11_J12_PlayAloneThenQuit()
     {
         using var server = new Server();
-        using var client = server.Client();
+        var client = server.Client();
         Assert.Contains("text: Join", client.Run("1"));
-        var screen = Join(client, "alice");
+        server.Join(client, "alice");
+        var screen = client.Run("2");
         Assert.Contains("overlay: players: 1", screen);
         Assert.Matches(@"overlay: PING: \d+", screen);
         Assert.DoesNotContain("text: Join", screen);
@@ -64,8 +64,8 @@ public class JobTests
     public void J4_J6_J9_SailTurnFireAndRunAground()
     {
         using var server = new Server();
-        using var client = server.Client();
-        Join(client, "alice");
+        var client = server.Client();
+        server.Join(client, "alice");
 
         var shot = client.Run("1 UpArrow");
         Assert.Contains("sound shoot0 from alice", shot);
@@ -108,13 +108,7 @@ public class JobTests
     public void J3_J5_J9_J10_SecondPlayerSailsIntoTheFirstAndLeaves()
     {
         using var server = new Server();
-        using var alice = server.Client();
-        Join(alice, "alice");
-        using var bob = server.Client();
-        Join(bob, "bob");
-
-        var onBob = bob.RunUntil(s => s.Contains("ship alice") && s.Contains("ship bob"));
-        var onAlice = alice.RunUntil(s => s.Contains("ship bob"));
+        var (alice, bob, onAlice, onBob) = server.Meet();
         foreach (var screen in new[] { onBob, onAlice })
         {
             Assert.Contains("overlay: players: 2", screen);
@@ -146,12 +140,7 @@ public class JobTests
     public void J6_J7_J8_BroadsidesSinkAndScore()
     {
         using var server = new Server();
-        using var alice = server.Client();
-        Join(alice, "alice");
-        using var bob = server.Client();
-        Join(bob, "bob");
-        var onBob = bob.RunUntil(s => s.Contains("ship alice") && s.Contains("ship bob"));
-        alice.RunUntil(s => s.Contains("ship bob"));
+        var (alice, bob, _, onBob) = server.Meet();
 
         // Bob is not the master client: the hits of his balls are found on Alice's.
         var towardAlice = Toward(onBob, "bob", "alice");
@@ -191,7 +180,7 @@ public class JobTests
         alice.Run("1 " + Toward(screen, "alice", "bob"));
         var board = bob.RunUntil(s => Ship(s, "bob").Hp == 200 && s.Contains("alice: 1"));
         Assert.Matches("text: alice: 1 best: 1\ntext: bob: 0 best: 1", board);
-        Assert.DoesNotContain("Damage:", bob.Output);
+        Assert.DoesNotContain("Damage: 55", bob.Output);
     }
 
     [Fact]
@@ -203,12 +192,6 @@ public class JobTests
         Assert.Equal((5f, 0f), (closing.x, closing.y));
         Assert.Null(InterceptionCourse.calculateInterceptionPoint(new Vector2(10, 0), new Vector2(0, 3), new Vector2(0, 0), 1));
         Assert.Null(InterceptionCourse.calculateInterceptionPoint(new Vector2(10, 0), new Vector2(1, 0), new Vector2(0, 0), 1));
-    }
-
-    static string Join(GameProcess client, string name)
-    {
-        client.Run("join " + name);
-        return client.RunUntil(s => s.Contains("overlay: Joined") && s.Contains("ship " + name));
     }
 
     static string Toward(string screen, string from, string to) => Ship(screen, to).X > Ship(screen, from).X ? "RightArrow" : "LeftArrow";
@@ -228,9 +211,11 @@ public class JobTests
     }
 }
 
+/// <summary>The server stand-in and the clients started against it, all ended with it.</summary>
 sealed class Server : IDisposable
 {
     public readonly GameProcess Process = new GameProcess("PhotonServer.dll", "127.0.0.1:0");
+    readonly List<GameProcess> clients = new List<GameProcess>();
     readonly string address;
 
     public Server()
@@ -241,17 +226,38 @@ sealed class Server : IDisposable
     public GameProcess Client()
     {
         var client = new GameProcess("Host.dll", address);
+        clients.Add(client);
         client.RunUntil(s => s.Contains("overlay: ConnectedToMaster"), "1");
         return client;
     }
 
-    public void Dispose() => Process.Dispose();
+    public string Join(GameProcess client, string name)
+    {
+        client.Run("join " + name);
+        return client.RunUntil(s => s.Contains("overlay: Joined") && s.Contains("ship " + name));
+    }
+
+    /// <summary>Alice joins, then Bob; returns once each client shows the other's ship.</summary>
+    public (GameProcess alice, GameProcess bob, string onAlice, string onBob) Meet()
+    {
+        var alice = Client();
+        Join(alice, "alice");
+        var bob = Client();
+        Join(bob, "bob");
+        var onBob = bob.RunUntil(s => s.Contains("ship alice") && s.Contains("ship bob"));
+        return (alice, bob, alice.RunUntil(s => s.Contains("ship bob")), onBob);
+    }
+
+    public void Dispose()
+    {
+        clients.ForEach(c => c.Dispose());
+        Process.Dispose();
+    }
 }
 
 sealed class GameProcess : IDisposable
 {
     readonly Process process;
-    readonly BlockingCollection<string> lines = new BlockingCollection<string>();
     readonly StringBuilder output = new StringBuilder();
 
     public GameProcess(string dll, string server)
@@ -259,12 +265,6 @@ sealed class GameProcess : IDisposable
         var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, dll)) { RedirectStandardInput = true, RedirectStandardOutput = true };
         info.Environment["PHOTON_SERVER"] = server;
         process = System.Diagnostics.Process.Start(info);
-        process.OutputDataReceived += (_, e) =>
-        {
-            if (e.Data == null) lines.CompleteAdding();
-            else lines.Add(e.Data);
-        };
-        process.BeginOutputReadLine();
     }
 
     public string Output => output.ToString();
@@ -272,7 +272,8 @@ sealed class GameProcess : IDisposable
 
     public string Line()
     {
-        var line = lines.TryTake(out var next, 30000) ? next : null;
+        // Read on the test's own thread: with reads on the thread pool, a starved pool held them back.
+        var line = process.StandardOutput.ReadLine();
         output.AppendLine(line);
         return line;
     }

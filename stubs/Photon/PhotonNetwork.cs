@@ -80,7 +80,7 @@ public static class PhotonNetwork
         connectionStateDetailed = ClientState.ConnectingToMasterserver;
         try
         {
-            var stream = new TcpClient(address[0], int.Parse(address[1])).GetStream();
+            var stream = new TcpClient(address[0], int.Parse(address[1])) { NoDelay = true }.GetStream();
             writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\n" };
             var reader = new StreamReader(stream);
             new Thread(() => Receive(reader)) { IsBackground = true }.Start();

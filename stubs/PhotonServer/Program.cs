@@ -19,6 +19,7 @@ while (true)
 
 void Serve(TcpClient client)
 {
+    client.NoDelay = true;
     var reader = new StreamReader(client.GetStream());
     var me = new Actor(new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" });
     Room room = null;
