@@ -63,9 +63,8 @@ namespace UnityEngine
             foreach (var behaviour in Behaviours().Where(b => b.started)) behaviour.Call(message);
         }
 
-        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator routine) => Resume(owner, routine);
-
-        static void Resume(MonoBehaviour owner, IEnumerator routine)
+        /// <summary>Runs a coroutine to its next yield; it starts this way too.</summary>
+        internal static void Resume(MonoBehaviour owner, IEnumerator routine)
         {
             try
             {
