@@ -37,6 +37,8 @@ static class Program
             clock.Restart();
         }
 
+        // The scene loads in the first frame, before any input.
+        Frame(new string[0], false);
         // Between lines the game goes on with no key held; a frame's time is spent waiting for one.
         while (!Application.quitting)
         {
