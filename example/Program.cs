@@ -107,16 +107,17 @@ static class Program
         new GameObject("CameraHook");
 
         // Spawn points in a row, all facing the same way, so that a broadside from one crosses the
-        // others; the land lies ahead of them.
+        // others; the land lies ahead of them. The row keeps away from the origin, toward which a
+        // remote ship drifts until its first pose arrives, so that it crosses no other ship.
         for (int i = 0; i < 4; i++)
         {
             var spawn = new GameObject("SpawnPoint") { tag = "spawnPoint" };
-            spawn.transform.position = new Vector3(8 * i, 0.5f, 0);
+            spawn.transform.position = new Vector3(10 * i - 15, 0.5f, 50);
             spawn.AddComponent<SpawnPoint>();
             Set(spawn.AddComponent<SphereCollider>(), "isTrigger", true, "radius", 2f);
         }
         var land = new GameObject("Land");
-        land.transform.position = new Vector3(12, 0, 100);
+        land.transform.position = new Vector3(0, 0, 150);
         land.AddComponent<BoxCollider>().size = new Vector3(40, 4, 40);
 
         Resources.AddPrefab("playerObj", Ship());

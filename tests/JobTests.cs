@@ -13,7 +13,7 @@ using Vector2 = UnityEngine.Vector2;
 /// </summary>
 public class JobTests
 {
-    static readonly float[] spawnXs = { 0, 8, 16, 24 };
+    static readonly float[] spawnXs = { -15, -5, 5, 15 };
 
     [Fact]
     public void J1_ClientShowsVersionAndConnectsWithGameVersion()
