@@ -183,10 +183,10 @@ static class Program
     {
         for (int i = 0; i < namesAndValues.Length; i += 2)
         {
-            var name = (string)namesAndValues[i];
-            var type = target.GetType();
-            while (type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null) type = type.BaseType;
-            type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, namesAndValues[i + 1]);
+            FieldInfo field = null;
+            for (var type = target.GetType(); field == null; type = type.BaseType)
+                field = type.GetField((string)namesAndValues[i], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            field.SetValue(target, namesAndValues[i + 1]);
         }
         return target;
     }
