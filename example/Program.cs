@@ -69,7 +69,7 @@ static class Program
         GUILayout.labels.ForEach(label => Console.WriteLine("overlay: " + label));
         foreach (var text in Object.FindObjectsOfType<Text>().Where(t => t.text != ""))
             Console.WriteLine("text: " + text.text);
-        foreach (var player in Object.FindObjectsOfType<Player>())
+        foreach (var player in Object.FindObjectsOfType<Player>().Where(p => p.GetComponent<PlayerController>().model.activeSelf))
         {
             var sails = player.GetComponentsInChildren<MeshRenderer>();
             var roll = player.GetComponent<PlayerController>().model.transform.localEulerAngles.z;
@@ -139,7 +139,9 @@ static class Program
         ship.AddComponent<BoxCollider>().size = new Vector3(2, 2, 6);
         Set(ship.AddComponent<CapsuleCollider>(), "radius", 1f, "height", 6f);
         ship.AddComponent<PhotonView>();
+        // The model comes hidden until the ship is shown where it is.
         var model = Child(ship, "model");
+        model.SetActive(false);
         Set(model.AddComponent<ShipModelAnimation>(), "shipModel", model);
         Set(ship.AddComponent<Player>(), "playerMaterials", new[] { Paint("red", 1, 0, 0), Paint("blue", 0, 0, 1), Paint("green", 0, 1, 0), Paint("yellow", 1, 1, 0) });
         Set(ship.AddComponent<PlayerController>(), "model", model, "positionLimiters", new List<PositionLimiter> { ship.AddComponent<PositionLimiter>() });

@@ -78,9 +78,9 @@ public class PlayerController : MonoBehaviour
     void FixedUpdate()
     {
         
-        // Colliders and model are turned back on whenever the model is inactive. Hiding it
-        // therefore lasts only until the next physics step.
-        if (!model.activeSelf)
+        // The own ship's colliders and model are turned on at its first physics step; a remote
+        // ship stays hidden until its first pose arrives.
+        if (!model.activeSelf && photonView.isMine)
         {
             GetComponent<BoxCollider>().enabled = true;
             GetComponent<CapsuleCollider>().enabled = true;
@@ -168,12 +168,9 @@ public class PlayerController : MonoBehaviour
                         cameraHook.transform.Rotate(0, -1, 0);
                     }
                 }
-                if (cameraHook.transform.localRotation.eulerAngles.y > 359)
+                if (cameraHook.transform.localRotation.eulerAngles.y > 359 || cameraHook.transform.localRotation.eulerAngles.y < 1)
                 {
-                    if (cameraHook.transform.localRotation.eulerAngles.y < 1)
-                    {
-                        cameraHook.transform.localRotation = Quaternion.Euler(0, 0, 0);
-                    }
+                    cameraHook.transform.localRotation = Quaternion.Euler(0, 0, 0);
                 }
             }
         }

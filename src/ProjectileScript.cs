@@ -41,7 +41,10 @@ public class ProjectileScript : MonoBehaviour
     private void Update()
 	{
         if (transform.position.y < -1f)
+        {
+            ProjectileManager.Instance.RemoveProjectile(ProjectileID);
             Destroy(gameObject);
+        }
 	}
 
     

@@ -53,7 +53,7 @@ public class ShipHealthScript : MonoBehaviour
     {
         var otherShip = collision.gameObject.GetComponent<ShipHealthScript>();
 
-        if (otherShip != null)
+        if (otherShip != null && m_photonView.isMine)
         {
             CollideShips(collision, otherShip);
         }
@@ -87,7 +87,7 @@ public class ShipHealthScript : MonoBehaviour
             return;
 
         Debug.Log("Damage: " + damage);
-        var willDie = Health < damage;
+        var willDie = Health <= damage;
         m_photonView.RPC("ApplyRemoteHit", PhotonTargets.All, damage, willDie, position, rotation, ownerID, projectileID);
     }
 
@@ -101,7 +101,7 @@ public class ShipHealthScript : MonoBehaviour
 
         Health -= damage;
 
-        if (willDie || Health < 0f)
+        if (willDie || Health <= 0f)
         {
             Die(bulletOwner);
         }

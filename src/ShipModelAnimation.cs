@@ -13,7 +13,8 @@ public class ShipModelAnimation : MonoBehaviour {
                 "z", -5f,
                 "speed", 4.1f,
                 "easeType", iTween.EaseType.linear,
-                "oncomplete", "onInitialShakeComplete"
+                "oncomplete", "onInitialShakeComplete",
+                "oncompletetarget", gameObject
             )
         );
 	}

@@ -125,7 +125,9 @@ public class JobTests
         var bobSeen = Ship(seen, "bob");
         Assert.Equal(toAlice, Signed(bobSeen.Heading), 1.0);
         Assert.NotEqual(Ship(onAlice, "bob").X, bobSeen.X);
-        bob.RunUntil(s => Ship(s, "bob").Hp < 200 && Ship(s, "alice").Hp < 200);
+        // Bob sails through Alice: four collider pairs touch, each an impact of 15 that each ship takes once.
+        var passed = bob.RunUntil(s => (Ship(s, "bob").X - Ship(s, "alice").X) * Math.Sign(toAlice) > 7);
+        Assert.Equal((140f, 140f), (Ship(passed, "alice").Hp, Ship(passed, "bob").Hp));
         Assert.True(Ship(alice.Run("10"), "bob").Hp < 200);
 
         bob.Run("1 Escape");

@@ -1,8 +1,8 @@
 // Small replacement for iTween (not iTween itself), written from the calls in src/: Hash, ScaleTo and
 // RotateTo tween a target's local scale or local rotation over "time" (one second when not given) or
 // at "speed", easing linear or easeInOutExpo, once or back and forth without end (pingPong), and send
-// "oncomplete" to the target when a tween ends. A new tween of the same kind replaces the running one,
-// unless it is the same.
+// "oncomplete" to "oncompletetarget", else to the target, when a tween ends. A new tween of the same
+// kind replaces the running one, unless it is the same.
 using System.Collections;
 using System.Linq;
 using UnityEngine;
@@ -80,6 +80,6 @@ public class iTween : MonoBehaviour
             return;
         }
         enabled = false;
-        if (onComplete != null) gameObject.SendMessage(onComplete);
+        if (onComplete != null) (args["oncompletetarget"] as GameObject ?? gameObject).SendMessage(onComplete);
     }
 }
