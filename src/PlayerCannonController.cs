@@ -80,7 +80,7 @@ public class PlayerCannonController : MonoBehaviour
                 {
                     m_photonView.RPC("RPCFireCannons", PhotonTargets.All,
                         CannonScript.CannonSide.Front,
-                        this.transform.position,
+                        transform.position,
                         cannons.ToList().First(x => x.Side == CannonScript.CannonSide.Front).transform.eulerAngles,
                         m_parentRigidbody.velocity,
                         m_photonView.owner.ID
@@ -102,7 +102,7 @@ public class PlayerCannonController : MonoBehaviour
             var projectileScript = Instantiate(projectilePrefab, cannon.position, Quaternion.Euler(rotation)).GetComponent<ProjectileScript>();
             // The projectile ID is the owner ID followed by the spawn position text. Clients
             // produce matching IDs only when those positions match.
-            projectileScript.Initialize(ownerId, parentVelocity, ownerId.ToString() + projectileScript.transform.position.ToString(), base.gameObject);
+            projectileScript.Initialize(ownerId, parentVelocity, ownerId.ToString() + projectileScript.transform.position.ToString(), gameObject);
         }
 
         if (m_photonView.isMine)

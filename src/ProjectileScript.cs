@@ -72,7 +72,7 @@ public class ProjectileScript : MonoBehaviour
 
     internal void Initialize(int ownerId, Vector3 parentVelocity, string projectileId, GameObject owner)
     {
-        this.OwnerID = ownerId;
+        OwnerID = ownerId;
         OwnerObject = owner;
         ProjectileID = projectileId;
         m_rigidbody.velocity += parentVelocity;
