@@ -46,9 +46,9 @@ public class LeaderboardScript : MonoBehaviour {
         RefreshScoreList();
     }
 
-    public void Remove(Player killedPlayer)
+    public void Remove(Player leavingPlayer)
     {
-        var deletedPlayerData = playerData.SingleOrDefault(x => x.player == killedPlayer);
+        var deletedPlayerData = playerData.SingleOrDefault(x => x.player == leavingPlayer);
 
         if(deletedPlayerData != null)
         {

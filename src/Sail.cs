@@ -63,12 +63,12 @@ public class Sail : MonoBehaviour
 			s.StartCoroutine(s.Cooldown());
     }
 
-    internal void setSailState(bool v)
+    internal void setSailState(bool expanded)
     {
         iTween.ScaleTo(
             sailModel,
             iTween.Hash(
-                "y", v ? 1f : 0.2f,
+                "y", expanded ? 1f : 0.2f,
                 "easeType", "easeInOutExpo"
             )
         );
