@@ -16,7 +16,7 @@ public class JobTests
     static readonly float[] spawnXs = { -15, -5, 5, 15 };
 
     [Fact]
-    public void J1_ClientShowsVersionAndConnectsWithGameVersion()
+    public void ClientShowsVersionAndConnectsWithGameVersion()
     {
         using var server = new Server();
         var client = server.Client();
@@ -34,7 +34,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2_J11_J12_PlayAloneThenQuit()
+    public void PlayAloneThenQuit()
     {
         using var server = new Server();
         var client = server.Client();
@@ -61,7 +61,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J4_J6_J9_SailTurnFireAndRunAground()
+    public void SailTurnFireAndRunAground()
     {
         using var server = new Server();
         var client = server.Client();
@@ -105,7 +105,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J3_J5_J9_J10_SecondPlayerSailsIntoTheFirstAndLeaves()
+    public void SecondPlayerSailsIntoTheFirstAndLeaves()
     {
         using var server = new Server();
         var (alice, bob, onAlice, onBob) = server.Meet();
@@ -139,7 +139,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6_J7_J8_BroadsidesSinkAndScore()
+    public void BroadsidesSinkAndScore()
     {
         using var server = new Server();
         var (alice, bob, _, onBob) = server.Meet();
@@ -186,7 +186,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_InterceptionPoint()
+    public void InterceptionPoint()
     {
         var met = InterceptionCourse.calculateInterceptionPoint(new Vector2(10, 0), new Vector2(0, 0), new Vector2(0, 0), 2).Value;
         Assert.Equal((10f, 0f), (met.x, met.y));
